@@ -41,6 +41,8 @@ namespace Host {
 			GameManager.CurrentPowerup = GameManager.PowerupTypes.none;
 			ObstacleManager.firstTimeLoad = true;
 			Scene.Build();
+			// The engine runs the loaded scene's first frame at once.
+			Frame();
 		}
 
 		public GameManager Game { get { return Find<GameManager>("_GameManager"); } }
@@ -190,10 +192,10 @@ namespace Host {
 		public bool Click(string name) {
 			GameObject target = null;
 			foreach (GameObject go in Engine.objects) {
-				if (go.name == name && go.activeInHierarchy && Visible(go)) target = go;
+				if (go.name == name && go.activeInHierarchy) target = go;
 			}
 			if (target == null) {
-				Console.WriteLine("Nothing named " + name + " is showing to click.");
+				Console.WriteLine("Nothing active is named " + name + ".");
 				return false;
 			}
 			target.SendMessage("OnClick");

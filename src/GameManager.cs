@@ -190,6 +190,7 @@ public class GameManager : MonoBehaviour, OnStateLoadedListener {
 	private OnStateLoadedListener mAppStateListener;
 
 	private void ReportAllProgress() {
+		FlushAchievements();
 		PostToLeaderboard();
 		SaveToCloud();
 	}
@@ -726,6 +727,7 @@ public class GameManager : MonoBehaviour, OnStateLoadedListener {
 							ChangeSoundPitch(1.0f + 4.0f * time);
 						} else {
 							runner.ToggleHeadStartMode(false);
+							runner.walkSpeedModifier = 0;
 							mainCamera.ToggleDamping(true);
 							headStartTarget = 0;
 							CurrentPowerup = PowerupTypes.none;
@@ -1396,9 +1398,11 @@ public class GameManager : MonoBehaviour, OnStateLoadedListener {
 		if (ReviveUsed == false) {
 			levelEnded = false;
 			reviving = true;
-			// Revive item id 1 is consumed here even in the tutorial, where the revive is
-			// triggered by TutorialGoNext rather than by the player.
-			mProgress.RemovePurchase(1, 1);
+			// Revive item id 1 is consumed only after the tutorial; the tutorial's revives, triggered
+			// by TutorialGoNext rather than by the player, are free.
+			if (tutorialCompleted) {
+				mProgress.RemovePurchase(1, 1);
+			}
 			
 			obstacleManager.destroyAllPowerups();
 			
@@ -1427,6 +1431,7 @@ public class GameManager : MonoBehaviour, OnStateLoadedListener {
 		// Throws if CurrentSuitId matches no shop item, because GetShopItemWithID then returns
 		// null.
 		newRunner.SetTexture(GetShopItemWithID(mProgress.CurrentSuitId).skinTexture);
+		newRunner.totalCoins = runner.totalCoins;
 		
 		Destroy(runner.ragdollBriefcase);
 		Destroy(runner.ragdollBrolly);
@@ -1440,6 +1445,9 @@ public class GameManager : MonoBehaviour, OnStateLoadedListener {
 
 		foreach (AudioSource channel in runner.audioSources) {
 			soundFXChannel.Add(channel);
+		}
+		if (soundFXMuted) {
+			ToggleChannelVolume(soundFXChannel, false);
 		}
 
 		if (tutorialCompleted) {

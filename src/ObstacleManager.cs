@@ -715,9 +715,10 @@ public class ObstacleManager : MonoBehaviour {
 		for (int i = 0; i < GameObjectPool.Count; i++) {
 			Transform colTransform = GameObjectPool[i].transform;
 			// Powerups use the "c_p" prefix. They are only deactivated, so they stay in the pool
-			// for reuse.
+			// for reuse, and a new one may spawn.
 			if (colTransform.gameObject.activeInHierarchy && GameObjectPool[i].name[0] == 'c' && GameObjectPool[i].name[1] == '_' && GameObjectPool[i].name[2] == 'p') {
 				colTransform.gameObject.SetActive(false);
+				currentPowerup = null;
 			}
 		}	
 	}

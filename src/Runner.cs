@@ -576,6 +576,7 @@ public class Runner : MonoBehaviour
     private void pickNewWalkNum(int fromWalkNum = 0) {
 
         int randomNum = UnityEngine.Random.Range(0, 2);
+        int lastWalkNum = currentAnimWalkNum;
 
         if (currentAnimWalkNum != randomNum) {
 
@@ -591,9 +592,9 @@ public class Runner : MonoBehaviour
             }
         }
 
-        // The animator is only updated when the walk was forced to the other animation, because
-        // the chosen one then differs from the random roll.
-        if (currentAnimWalkNum != randomNum) {
+        // The animator is told of every change of walk, picked or forced, and the repeats start
+        // again.
+        if (currentAnimWalkNum != lastWalkNum) {
 
             currentAnimWalkRepeats = 0;
             animator.SetInteger("walkNum", currentAnimWalkNum);
