@@ -22,10 +22,10 @@ namespace Host {
 
 		/// <summary>A fresh start of the program, as a new process would have it.</summary>
 		public GameHost(string prefsPath, int screenWidth = 1920, int screenHeight = 1080) {
-			Engine.objects.Clear();
-			Engine.behaviours.Clear();
+			// What an earlier start left (in tests, which start the game many times) is gone.
+			foreach (GameObject go in Engine.objects.ToArray()) Object.Destroy(go);
+			Engine.FlushDestroyed();
 			Engine.invokes.Clear();
-			Engine.destroyQueue.Clear();
 			Time.timeScale = 1f;
 			Time.time = Time.realtimeSinceStartup = 0f;
 			Input.touches = new Touch[0];
