@@ -71,9 +71,7 @@ namespace Host {
 			releaseNext.Clear();
 			Input.touches = fingers.ToArray();
 
-			foreach (MonoBehaviour mb in Engine.behaviours.ToArray()) {
-				if (Runs(mb) && !Engine.IsStarted(mb)) Engine.Start(mb);
-			}
+			StartNew();
 			Send("FixedUpdate");
 			Send("Update");
 			Send("LateUpdate");
@@ -101,6 +99,15 @@ namespace Host {
 				Application.levelToLoad = null;
 				Engine.UnloadScene();
 				Scene.Build();
+				// The new scene starts before anything else can reach it.
+				StartNew();
+			}
+		}
+
+		/// <summary>Start, before an object's first Update, in creation order.</summary>
+		static void StartNew() {
+			foreach (MonoBehaviour mb in Engine.behaviours.ToArray()) {
+				if (Runs(mb) && !Engine.IsStarted(mb)) Engine.Start(mb);
 			}
 		}
 
@@ -188,11 +195,14 @@ namespace Host {
 			return false;
 		}
 
-		/// <summary>The engine's click on the newest active object of that name.</summary>
+		/// <summary>
+		/// The engine's click on the newest active object of that name; a name such as
+		/// PowerupGrid/1SuitItemRow/BuyBtn also names the objects it lies under.
+		/// </summary>
 		public bool Click(string name) {
 			GameObject target = null;
 			foreach (GameObject go in Engine.objects) {
-				if (go.name == name && go.activeInHierarchy) target = go;
+				if (go.activeInHierarchy && Named(go.transform, name.Split('/'))) target = go;
 			}
 			if (target == null) {
 				Console.WriteLine("Nothing active is named " + name + ".");
@@ -231,16 +241,23 @@ namespace Host {
 			}
 		}
 
+		static bool Named(Transform t, string[] path) {
+			for (int i = path.Length - 1; i >= 0; i--, t = t.parent) {
+				if (t == null || t.name != path[i]) return false;
+			}
+			return true;
+		}
+
 		static bool IsUnder(Transform t, Transform root) {
 			for (; t != null; t = t.parent) if (t == root) return true;
 			return false;
 		}
 
-		/// <summary>A widget whose alpha, or an alpha above it, is 0 is not seen.</summary>
+		/// <summary>A widget is not seen where its alpha, or one above it, is 0, or where it is slid off the screen.</summary>
 		static bool Visible(GameObject go) {
 			for (Transform t = go.transform; t != null; t = t.parent) {
 				UIRect rect = t.GetComponent<UIRect>();
-				if (rect != null && rect.alpha < 0.01f) return false;
+				if (rect != null && (rect.alpha < 0.01f || Mathf.Abs(t.localPosition.x) >= 1000)) return false;
 			}
 			return true;
 		}
