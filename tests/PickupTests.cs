@@ -17,17 +17,21 @@ public class PickupTests {
 			Assert.True(play.Until(() => Ahead(play, "c_powerup") != null, 20000));
 			Assert.Equal(GameManager.PowerupTypes.none, GameManager.CurrentPowerup);
 			play.Run("hit c_powerup", "frames 1");
+			int collected = play.host.frame;
 			Assert.NotEqual(GameManager.PowerupTypes.none, GameManager.CurrentPowerup);
 			Assert.InRange(play.Game.PowerupTimer, 11.5f, 12f);
 			if (GameManager.CurrentPowerup == GameManager.PowerupTypes.invincible) Assert.True(play.Runner.invincibility_mode);
 			if (GameManager.CurrentPowerup == GameManager.PowerupTypes.slowMo) Assert.True(play.Until(() => Time.timeScale == 0.5f, 120));
-			play.Run("frames 700");
-			Assert.NotEqual(GameManager.PowerupTypes.none, GameManager.CurrentPowerup);
-			play.Run("frames 30");
-			Assert.Equal(GameManager.PowerupTypes.none, GameManager.CurrentPowerup);
+			Assert.True(play.Until(() => GameManager.CurrentPowerup == GameManager.PowerupTypes.none, 800));
+			Assert.InRange(play.host.frame - collected, 715, 725);
 			Assert.False(play.Runner.invincibility_mode);
 			Assert.True(play.Until(() => Time.timeScale == 1f, 120));
 		}
+	}
+
+	static CollectableScript NearCoin() {
+		return Engine.objects.Select(g => g.GetComponent<CollectableScript>()).FirstOrDefault(c => c != null && c.gameObject.activeInHierarchy
+			&& c.collectableType == CollectableScript.CollectableType.Coin && c.renderer.enabled && Vector3.Distance(c.transform.position, Runner.centerPosition) < 7.5f);
 	}
 
 	[Fact]
@@ -40,9 +44,14 @@ public class PickupTests {
 			}, 40000));
 			play.Run("hit c_powerup_coin_magnet", "frames 1");
 			Assert.Equal(GameManager.PowerupTypes.coinMagnet, GameManager.CurrentPowerup);
+			CollectableScript coin = null;
+			Assert.True(play.Until(() => (coin = NearCoin()) != null, 600));
 			int coins = play.Runner.totalCoins;
-			play.Run("frames 300");
-			Assert.True(play.Runner.totalCoins >= coins + 3);
+			Vector3 placed = coin.transform.position;
+			play.Run("frames 1");
+			Assert.True(Vector3.Distance(coin.transform.position, Runner.centerPosition) < Vector3.Distance(placed, Runner.centerPosition));
+			Assert.True(play.Until(() => !coin.renderer.enabled, 60));
+			Assert.True(play.Runner.totalCoins > coins);
 		}
 	}
 
