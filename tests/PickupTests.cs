@@ -94,7 +94,7 @@ public class PickupTests {
 
 	[Fact]
 	public void AReviveLiftsTheRunnerAndANewOneCarriesOnInvincibleOnce() {
-		using (Play play = new Play(p => { Play.Done(p); p.AddPurchase(1, 1); })) {
+		using (Play play = new Play(p => { Play.Done(p); p.AddPurchase(1, 1); p.SoundFXMuted = true; })) {
 			play.StartRound();
 			play.Run("hit c_coin", "frames 120");
 			Runner first = play.Runner;
@@ -108,6 +108,7 @@ public class PickupTests {
 			play.Run("frames 1");
 			Assert.True(play.Runner.alive);
 			Assert.Equal(1, play.Runner.totalCoins);
+			Assert.All(play.Runner.GetComponents<AudioSource>(), source => Assert.Equal(0f, source.volume));
 			Assert.InRange(play.Runner.distanceTraveled, distance, distance + 3);
 			Assert.Equal("in play", play.host.State);
 			play.Run("hit o_", "frames 1");
@@ -148,6 +149,37 @@ public class PickupTests {
 			play.Run("frames 2");
 			Assert.Equal(0f, play.Runner.walkSpeedModifier);
 			Assert.True(play.Runner.alive);
+		}
+	}
+
+	[Fact]
+	public void AReviveClearsAWaitingPowerUpAndLaterOnesStillCome() {
+		using (Play play = new Play(p => { Play.Done(p); p.AddPurchase(1, 1); })) {
+			play.StartRound();
+			Assert.True(play.Until(() => Ahead(play, "c_powerup") != null, 20000));
+			GameObject waiting = Ahead(play, "c_powerup");
+			play.Run("hit o_", "click Revive", "frames 1");
+			Assert.False(waiting.activeSelf);
+			Assert.True(play.Until(() => Ahead(play, "c_powerup") != null, 20000));
+		}
+	}
+
+	[Fact]
+	public void TheWalkChangesAtRandomAndNeverRepeatsMoreThanThreeTimes() {
+		using (Play play = new Play(Play.Done)) {
+			play.StartRound();
+			Animator animator = play.Runner.GetComponent<Animator>();
+			int run = 1, last = animator.GetInteger("walkNum");
+			bool changed = false;
+			for (int i = 0; i < 60; i++) {
+				play.Run("anim pickNewWalkNum");
+				int walk = animator.GetInteger("walkNum");
+				run = walk == last ? run + 1 : 1;
+				changed |= walk != last;
+				last = walk;
+				Assert.InRange(run, 1, 3);
+			}
+			Assert.True(changed);
 		}
 	}
 }
