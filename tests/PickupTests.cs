@@ -131,6 +131,7 @@ public class PickupTests {
 			Assert.True(play.Runner.alive);
 			Assert.True(obstacle.GetComponent<Rigidbody>().addedForce.x > 0);
 			Assert.False(obstacle.GetComponent<Collider>().enabled);
+			Assert.Contains(GameObject.Find("Main Camera").GetComponents<AudioSource>(), source => source.lastOneShot != null && source.lastOneShot.name == "ObstacleDeath");
 		}
 	}
 

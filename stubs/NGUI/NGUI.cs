@@ -104,8 +104,6 @@ public abstract class UITweener : MonoBehaviour {
 	int direction = 1;
 	float waited = -1;
 
-	public float tweenFactor { get { return factor; } }
-
 	public void PlayForward() { Play(1); }
 	public void PlayReverse() { Play(-1); }
 

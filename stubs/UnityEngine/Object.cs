@@ -199,11 +199,6 @@ namespace UnityEngine {
 			return found.ToArray();
 		}
 
-		public T GetComponentInChildren<T>() where T : class {
-			T[] all = GetComponentsInChildren<T>();
-			return all.Length > 0 ? all[0] : null;
-		}
-
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : class {
 			List<T> found = new List<T>();
 			Collect(this, found, includeInactive);
@@ -251,7 +246,6 @@ namespace UnityEngine {
 		public Camera camera { get { return GetComponent<Camera>(); } }
 		public T GetComponent<T>() where T : class { return gameObject.GetComponent<T>(); }
 		public T[] GetComponents<T>() where T : class { return gameObject.GetComponents<T>(); }
-		public T GetComponentInChildren<T>() where T : class { return gameObject.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : class { return gameObject.GetComponentsInChildren<T>(includeInactive); }
 		public void SendMessage(string methodName, object value = null) { gameObject.SendMessage(methodName, value); }
 		internal virtual void OnCloned() { }
@@ -265,8 +259,6 @@ namespace UnityEngine {
 		internal bool awoken, started;
 
 		internal override void OnCloned() { awoken = started = false; }
-
-		public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, 0); }
 
 		public void InvokeRepeating(string methodName, float time, float repeatRate) {
 			Engine.invokes.Add(new Engine.PendingInvoke { target = this, method = methodName, due = Time.time + time, rate = repeatRate });

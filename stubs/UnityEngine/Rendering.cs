@@ -74,7 +74,6 @@ namespace UnityEngine {
 		public void SetTexture(string propertyName, Texture texture) { textures[propertyName] = texture; }
 		public Texture GetTexture(string propertyName) { Texture t; return textures.TryGetValue(propertyName, out t) ? t : null; }
 		public void SetColor(string propertyName, Color color) { colors[propertyName] = color; }
-		public Color GetColor(string propertyName) { Color c; return colors.TryGetValue(propertyName, out c) ? c : Color.white; }
 	}
 
 	public class Renderer : Component {
@@ -101,9 +100,8 @@ namespace UnityEngine {
 
 	public class ParticleSystem : Component {
 		public bool enableEmission = true;
-		/// <summary>Particles emitted by Emit so far.</summary>
-		public int emitted;
-		public void Emit(int count) { emitted += count; }
+		/// <summary>Nothing is drawn here.</summary>
+		public void Emit(int count) { }
 	}
 
 	/// <summary>Keeps its parameters and the triggers not yet taken by the host's animation clips.</summary>
@@ -129,7 +127,6 @@ namespace UnityEngine {
 		public float volume = 1f;
 		public float pitch = 1f;
 		public AudioClip lastOneShot;
-		public int oneShots;
 		bool playing;
 		float startedAt;
 
@@ -139,7 +136,7 @@ namespace UnityEngine {
 		public void Play() { playing = true; startedAt = Time.realtimeSinceStartup; }
 		public void Pause() { playing = false; }
 		public void Stop() { playing = false; }
-		public void PlayOneShot(AudioClip oneShot) { lastOneShot = oneShot; oneShots++; }
+		public void PlayOneShot(AudioClip oneShot) { lastOneShot = oneShot; }
 	}
 
 	/// <summary>Prints what it would draw in the editor's scene view.</summary>

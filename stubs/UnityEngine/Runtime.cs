@@ -119,9 +119,6 @@ namespace UnityEngine {
 			}
 			return asset;
 		}
-
-		/// <summary>Forgets what was loaded (the host makes its assets again for a new scene).</summary>
-		public static void UnloadAll() { loaded.Clear(); }
 	}
 
 	public static class Debug {
