@@ -287,8 +287,9 @@ namespace Host {
 
 		public string Status() {
 			Runner runner = Runner;
-			return string.Format(CultureInfo.InvariantCulture, "frame {0}: {1}, distance {2}m, coins {3}, {4}, level {5}", frame, State,
-				runner.distanceTraveled, runner.totalCoins, runner.alive ? "alive" : "dead", LevelTitle);
+			float height = runner.transform.position.y;
+			return string.Format(CultureInfo.InvariantCulture, "frame {0}: {1}, distance {2}m, coins {3}, {4}{5}, level {6}", frame, State,
+				runner.distanceTraveled, runner.totalCoins, runner.alive ? "alive" : "dead", height > 0.01f ? string.Format(CultureInfo.InvariantCulture, " {0:0.00}m up", height) : "", LevelTitle);
 		}
 
 		public string Show() {

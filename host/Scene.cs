@@ -206,17 +206,17 @@ namespace Host {
 			gm.AchievementsShadow = Add<UISprite>(start, "AchievementsShadow");
 			gm.QuitBtn = Button(start, "QuitBtn", gm.QuitGame, "QUIT").GetComponent<UISprite>();
 
-			// In a round: the counters fade in with the round; the head starts (group 2) at its start.
+			// In a round: the pause button (group 2) fades in at its start, the counters once it is under way.
 			gm.InGameMenu = Add<UIPanel>(root, "InGameMenu");
 			GameObject hud = Add<UIWidget>(gm.InGameMenu.gameObject, "Hud").gameObject;
 			Fade(hud, 0, 1);
 			gm.InGameCoinsText = Label(hud, "InGameCoinsText");
 			gm.InGameDistanceText = Label(hud, "InGameDistanceText");
-			Button(hud, "PauseBtn", gm.PauseGame, "PAUSE");
-			gm.Headstarts = Add<UIPanel>(gm.InGameMenu.gameObject, "Headstarts");
+			Fade(Button(gm.InGameMenu.gameObject, "PauseBtn", gm.PauseGame, "PAUSE").gameObject, 0, 1, 2);
+			// The head starts on offer fade in as the round starts and out once one is picked or the intro ends.
+			gm.Headstarts = Add<UIPanel>(root, "Headstarts");
 			gm.HeadstartsTweener = Add<UIWidget>(gm.Headstarts.gameObject, "HeadstartsTweener");
-			Fade(gm.HeadstartsTweener.gameObject, 0, 1, 2);
-			gm.HeadstartsTweener.alpha = 0;
+			Fade(gm.HeadstartsTweener.gameObject, 0, 1, 0, true);
 			gm.Headstart1 = Button(gm.HeadstartsTweener.gameObject, "Headstart1", gm.HeadStart1, "250M HEAD START").GetComponent<UISprite>();
 			gm.Headstart2 = Button(gm.HeadstartsTweener.gameObject, "Headstart2", gm.HeadStart2, "500M HEAD START").GetComponent<UISprite>();
 			gm.Headstart3 = Button(gm.HeadstartsTweener.gameObject, "Headstart3", gm.HeadStart3, "1000M HEAD START").GetComponent<UISprite>();
