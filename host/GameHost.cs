@@ -149,7 +149,7 @@ namespace Host {
 						return false;
 					}
 					Frames(count);
-					Console.WriteLine(Status());
+					if (!ended) Console.WriteLine(Status());
 					return true;
 				case "press": if (arg == null) break; pressNext.Add(arg); return true;
 				case "release": if (arg == null) break; releaseNext.Add(arg); return true;
@@ -305,8 +305,10 @@ namespace Host {
 			text.AppendLine("popups: " + (popups.Count == 0 ? "none" : string.Join(", ", popups)));
 			GameProgress p = Game.Progress;
 			List<string> owned = new List<string>();
-			for (int id = 0; id < 20; id++) {
-				if (p.GetNumPurchased(id) > 0) owned.Add(id + " x" + p.GetNumPurchased(id));
+			List<ShopItem> items = new List<ShopItem>(GameConsts.ShopItems.PowerupItems);
+			items.AddRange(GameConsts.ShopItems.SuitItems);
+			foreach (ShopItem item in items) {
+				if (p.GetNumPurchased(item.id) > 0) owned.Add(item.id + " x" + p.GetNumPurchased(item.id));
 			}
 			text.AppendLine(string.Format("progress: wallet {0}, best distance {1}m, best coins {2}, total coins {3}, suit {4}, tutorial {5}, music {6}, sound {7}, owned {8}",
 				p.TotalWalletCoins, p.BestDistance, p.BestCoins, p.TotalCoins, p.CurrentSuitId, p.TutorialCompleted ? "done" : "not done",
