@@ -3,10 +3,11 @@ using UnityEngine;
 using Xunit;
 
 public class PickupTests {
+	/// <summary>The element the host's hit would meet: the nearest active one ahead with a collider on.</summary>
 	static GameObject Ahead(Play play, string prefix) {
 		float x = play.Runner.transform.position.x;
 		return GameObject.Find("SpawnWrapper").transform.Cast<Transform>()
-			.Where(t => t.gameObject.activeInHierarchy && t.name.StartsWith(prefix) && t.position.x > x && t.GetComponent<Collider>() != null)
+			.Where(t => t.gameObject.activeInHierarchy && t.name.StartsWith(prefix) && t.position.x >= x - 0.5f && t.GetComponent<Collider>() != null && t.GetComponent<Collider>().enabled)
 			.OrderBy(t => t.position.x).Select(t => t.gameObject).FirstOrDefault();
 	}
 
@@ -64,7 +65,7 @@ public class PickupTests {
 			Transform alert = alerts.GetChild(0);
 			Assert.Equal(Screen.width, (int)(UICamera.currentCamera.WorldToScreenPoint(alert.position).x));
 			ObstacleScript mover = GameObject.Find("SpawnWrapper").transform.Cast<Transform>().Select(t => t.GetComponent<ObstacleScript>())
-				.First(o => o != null && o.moving && o.transform.position.x > play.Runner.transform.position.x);
+				.Where(o => o != null && o.moving && o.transform.position.x > play.Runner.transform.position.x).OrderBy(o => o.transform.position.x).First();
 			Assert.True(play.Until(() => alert == null, 600));
 			Assert.InRange(mover.transform.position.x - play.Runner.transform.position.x, 0f, 10f);
 		}
