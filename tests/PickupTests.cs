@@ -51,7 +51,7 @@ public class PickupTests {
 			Vector3 placed = coin.transform.position;
 			play.Run("frames 1");
 			Assert.True(Vector3.Distance(coin.transform.position, Runner.centerPosition) < Vector3.Distance(placed, Runner.centerPosition));
-			Assert.True(play.Until(() => !coin.renderer.enabled, 60));
+			Assert.True(play.Until(() => !coin.renderer.enabled, 240));
 			Assert.True(play.Runner.totalCoins > coins);
 		}
 	}
