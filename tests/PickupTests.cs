@@ -30,9 +30,11 @@ public class PickupTests {
 		}
 	}
 
+	/// <summary>A coin within the magnet's reach, on an element far enough ahead not to be cleared behind the runner first.</summary>
 	static CollectableScript NearCoin() {
 		return Engine.objects.Select(g => g.GetComponent<CollectableScript>()).FirstOrDefault(c => c != null && c.gameObject.activeInHierarchy
-			&& c.collectableType == CollectableScript.CollectableType.Coin && c.renderer.enabled && Vector3.Distance(c.transform.position, Runner.centerPosition) < 7.5f);
+			&& c.collectableType == CollectableScript.CollectableType.Coin && c.renderer.enabled && Vector3.Distance(c.transform.position, Runner.centerPosition) < 7.5f
+			&& c.transform.parent.parent.position.x > Runner.centerPosition.x + 6);
 	}
 
 	[Fact]
