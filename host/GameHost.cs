@@ -196,16 +196,16 @@ namespace Host {
 		}
 
 		/// <summary>
-		/// The engine's click on the newest active object of that name; a name such as
-		/// PowerupGrid/1SuitItemRow/BuyBtn also names the objects it lies under.
+		/// The engine's click on the newest active object of that name that is showing; a name such
+		/// as PowerupGrid/1SuitItemRow/BuyBtn also names the objects it lies under.
 		/// </summary>
 		public bool Click(string name) {
 			GameObject target = null;
 			foreach (GameObject go in Engine.objects) {
-				if (go.activeInHierarchy && Named(go.transform, name.Split('/'))) target = go;
+				if (go.activeInHierarchy && Named(go.transform, name.Split('/')) && Visible(go)) target = go;
 			}
 			if (target == null) {
-				Console.WriteLine("Nothing active is named " + name + ".");
+				Console.WriteLine("Nothing showing is named " + name + ".");
 				return false;
 			}
 			target.SendMessage("OnClick");
@@ -253,11 +253,15 @@ namespace Host {
 			return false;
 		}
 
-		/// <summary>A widget is not seen where its alpha, or one above it, is 0, or where it is slid off the screen.</summary>
+		/// <summary>
+		/// A widget is not seen where its alpha, or one above it, is 0 with no fade under way (a
+		/// popup that has just opened is seen), or where it is slid off the screen.
+		/// </summary>
 		static bool Visible(GameObject go) {
 			for (Transform t = go.transform; t != null; t = t.parent) {
 				UIRect rect = t.GetComponent<UIRect>();
-				if (rect != null && (rect.alpha < 0.01f || Mathf.Abs(t.localPosition.x) >= 1000)) return false;
+				TweenAlpha fade = t.GetComponent<TweenAlpha>();
+				if (rect != null && ((rect.alpha < 0.01f && !(fade != null && fade.enabled)) || Mathf.Abs(t.localPosition.x) >= 1000)) return false;
 			}
 			return true;
 		}
@@ -288,8 +292,11 @@ namespace Host {
 		public string Status() {
 			Runner runner = Runner;
 			float height = runner.transform.position.y;
-			return string.Format(CultureInfo.InvariantCulture, "frame {0}: {1}, distance {2}m, coins {3}, {4}{5}, level {6}", frame, State,
-				runner.distanceTraveled, runner.totalCoins, runner.alive ? "alive" : "dead", height > 0.01f ? string.Format(CultureInfo.InvariantCulture, " {0:0.00}m up", height) : "", LevelTitle);
+			float timer = Game.PowerupTimer;
+			string powerup = GameManager.CurrentPowerup == GameManager.PowerupTypes.none ? ""
+				: ", " + GameManager.CurrentPowerup + (timer > 0 ? string.Format(CultureInfo.InvariantCulture, " {0:0.0}s left", timer) : "");
+			return string.Format(CultureInfo.InvariantCulture, "frame {0}: {1}, distance {2}m, coins {3}, {4}{5}{6}, level {7}", frame, State,
+				runner.distanceTraveled, runner.totalCoins, runner.alive ? "alive" : "dead", height > 0.01f ? string.Format(CultureInfo.InvariantCulture, " {0:0.00}m up", height) : "", powerup, LevelTitle);
 		}
 
 		public string Show() {
@@ -299,6 +306,9 @@ namespace Host {
 				if (label != null && go.activeInHierarchy && Visible(go) && label.text.Length > 0) {
 					text.AppendLine("  " + (go.transform.parent != null ? go.transform.parent.name + "/" : "") + go.name + ": " + label.text.Replace("\n", " "));
 				}
+			}
+			foreach (Transform alert in Game.AlertsContainer.transform) {
+				if (Visible(alert.gameObject)) text.AppendLine(string.Format(CultureInfo.InvariantCulture, "  alert at height {0:0.00}", alert.position.y));
 			}
 			List<string> popups = new List<string>();
 			foreach (Transform popup in GameObject.Find("GUIMover").transform) popups.Add(popup.name);

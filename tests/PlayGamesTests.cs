@@ -80,7 +80,7 @@ public class PlayGamesTests {
 	[Fact]
 	public void ScoresArePostedOnlyWhenBeatenPurchasesUnlockOnceAndDeathsAreCounted() {
 		using (Play play = new Play(p => { Play.Done(p); p.TotalWalletCoins = 1000; })) {
-			play.Run("click SignInButton", "click OkButton", "click ShopBtn", "click PowerupsTab");
+			play.Run("click SignInButton", "click OkButton", "click ShopBtn", "click PowerupsTab", "frames 40");
 			string said = play.Run("click PowerupGrid/0SuitItemRow/BuyBtn", "click PowerupGrid/1SuitItemRow/BuyBtn");
 			Assert.Single(System.Text.RegularExpressions.Regex.Matches(said, "achievement ACHIEVEMENT_ID_PLACEHOLDER at 100%"));
 			Assert.DoesNotContain("posted to", said);
