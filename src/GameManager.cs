@@ -576,6 +576,7 @@ public class GameManager : MonoBehaviour, OnStateLoadedListener {
 
 	void Start () {
 		Time.timeScale = 1.0f;
+		CurrentPowerup = PowerupTypes.none;
 
 		NGUITools.SetActive(AchievementsBtn.gameObject, false);
 		NGUITools.SetActive(AchievementsShadow.gameObject, false);
@@ -1557,14 +1558,14 @@ public class GameManager : MonoBehaviour, OnStateLoadedListener {
 		
 		if (alertSounds != null && alertSounds.Length > 0 && CurrentPowerup != PowerupTypes.headStart) {
 			GUIAudioSource.pitch = Random.Range(0.9f, 1.0f);
-			GUIAudioSource.volume = 1.0f;
+			GUIAudioSource.volume = soundFXMuted ? 0f : 1.0f;
 			GUIAudioSource.PlayOneShot(alertSounds[Random.Range(0,alertSounds.Length)]);
 		}
 	}
 	
 	public void PlayObstacleDeathSound(AudioClip[] deathSounds) {
 		ObstacleAudioSource.pitch = Random.Range(0.9f, 1.0f);
-		ObstacleAudioSource.volume = 0.8f;
+		ObstacleAudioSource.volume = soundFXMuted ? 0f : 0.8f;
 		ObstacleAudioSource.PlayOneShot(deathSounds[Random.Range(0,deathSounds.Length)]);
 	}
 

@@ -27,9 +27,6 @@ public class Level {
 	public bool hasProps = false;
 	public bool hasForegrounds = false;
 
-	// Sum of the obstacles' frequencies, the range of the weighted pick.
-	public float totalObstacleFrequency = 0;
-
 	public Level(string title, float length, int startGapGroup = -1, int useLimit = 0) {
 		this.title = title;
 		this.length = length;
@@ -50,7 +47,6 @@ public class Level {
 
 	public void AddObstacle(string name, float frequency, float shadow = 0) {
 		obstacles.Add(new LevelElement(ObstaclesPath + name, frequency, shadow));
-		totalObstacleFrequency += frequency;
 		hasObstacles = true;
 	}
 

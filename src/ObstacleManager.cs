@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 public class ObstacleManager : MonoBehaviour {
 	private bool debugMode = false;
@@ -839,7 +840,7 @@ public class ObstacleManager : MonoBehaviour {
 			levelChangeGroupOverride = true;
 		}
 		
-		if (levelArray[lastLevelNum].floors != levelArray[currentLevelNum].floors) {
+		if (!levelArray[lastLevelNum].floors.Select(f => f.name).SequenceEqual(levelArray[currentLevelNum].floors.Select(f => f.name))) {
 			nextFloorTextureOffset = 0;
 		}
 	}
@@ -861,7 +862,7 @@ public class ObstacleManager : MonoBehaviour {
 		LevelElement levelElementToSpawn = null;
 		List<LevelElement> sortedArray = pickArray;
 		if (useFrequency) {
-			float levelTotalObstacleFrequency = levelArray[currentLevelNum].totalObstacleFrequency;
+			float levelTotalObstacleFrequency = pickArray.Sum(e => e.frequency);
 			// This sorts the level's own list in place, because sortedArray is the same list as
 			// pickArray. The order of level.obstacles changes for every caller, including the
 			// fixed indices used by SpawnTutorialChallenge on level 0.
@@ -972,11 +973,13 @@ public class ObstacleManager : MonoBehaviour {
 		ObstacleScript os = instance.GetComponent<ObstacleScript>();
 
 		// When the background's gap group differs from the previous one, a gap element from that
-		// group is placed first. The background then starts after it. levelChangeGroupOverride
-		// suppresses this once, right after a level change.
+		// group is placed first. The background then starts after it, and stays the last spawned
+		// instance for LevelGenerator's floor check. levelChangeGroupOverride suppresses this once,
+		// right after a level change.
 		if(isBackground && gapGroupArray.Count > 0){
 			if(!levelChangeGroupOverride && os.GapGroup != lastBackgroundGroup && os.GapGroup > -1 && gapGroupArray[os.GapGroup].Count > 0){
 				nextPosition = PickAndSpawnObstacle(gapGroupArray[os.GapGroup], nextPosition, false, false, false);
+				lastSpawnedInstance = instance;
 			}
 			levelChangeGroupOverride = false;
 			lastBackgroundGroup = os.GapGroup;

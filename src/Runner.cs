@@ -150,7 +150,7 @@ public class Runner : MonoBehaviour
             androidMode     = true;
             // This stops a Restart button release from the frame that loaded the level from
             // restarting again at once.
-            enterPressed    = !Input.GetButtonUp("Restart");
+            enterPressed    = Input.GetButtonUp("Restart");
 
             ToggleSlowMoParticles(false);
             ToggleInvincibleParticles(false);

@@ -60,12 +60,13 @@ public class PickupTests {
 
 	[Fact]
 	public void AMovingObstacleRaisesOneAlertThatGoesWhenItsFadeEnds() {
-		using (Play play = new Play(Play.Done)) {
+		using (Play play = new Play(p => { Play.Done(p); p.SoundFXMuted = true; })) {
 			play.StartRound();
 			Transform alerts = GameObject.Find("AlertsContainer").transform;
 			Assert.True(play.Until(() => alerts.childCount > 0, 20000));
 			Transform alert = alerts.GetChild(0);
 			Assert.Equal(Screen.width, (int)(UICamera.currentCamera.WorldToScreenPoint(alert.position).x));
+			Assert.Contains(GameObject.Find("Main Camera").GetComponents<AudioSource>(), source => source.lastOneShot != null && source.lastOneShot.name == "Alert" && source.volume == 0f);
 			ObstacleScript mover = GameObject.Find("SpawnWrapper").transform.Cast<Transform>().Select(t => t.GetComponent<ObstacleScript>())
 				.Where(o => o != null && o.moving && o.transform.position.x > play.Runner.transform.position.x).OrderBy(o => o.transform.position.x).First();
 			Assert.True(play.Until(() => alert == null, 600));
@@ -125,7 +126,7 @@ public class PickupTests {
 
 	[Fact]
 	public void AnInvincibleRunnerBlastsAnObstacleAway() {
-		using (Play play = new Play(p => { Play.Done(p); p.AddPurchase(1, 1); })) {
+		using (Play play = new Play(p => { Play.Done(p); p.AddPurchase(1, 1); p.SoundFXMuted = true; })) {
 			play.StartRound();
 			play.Run("hit o_", "click Revive");
 			Assert.True(play.Until(() => play.Runner.alive && play.Runner.invincibility_mode, 300));
@@ -134,7 +135,7 @@ public class PickupTests {
 			Assert.True(play.Runner.alive);
 			Assert.True(obstacle.GetComponent<Rigidbody>().addedForce.x > 0);
 			Assert.False(obstacle.GetComponent<Collider>().enabled);
-			Assert.Contains(GameObject.Find("Main Camera").GetComponents<AudioSource>(), source => source.lastOneShot != null && source.lastOneShot.name == "ObstacleDeath");
+			Assert.Contains(GameObject.Find("Main Camera").GetComponents<AudioSource>(), source => source.lastOneShot != null && source.lastOneShot.name == "ObstacleDeath" && source.volume == 0f);
 		}
 	}
 

@@ -44,8 +44,9 @@ public class ScreenTests {
 
 	[Fact]
 	public void PauseStopsTimeAndResumeRestartAndQuitLeaveIt() {
-		using (Play play = new Play(Play.Done)) {
-			play.StartRound();
+		using (Play play = new Play(p => { Play.Done(p); p.AddPurchase(4, 1); })) {
+			play.Run("click SkipButton", "click StartTouchAnywhereToPlay", "frames 2", "click Headstart3");
+			Assert.True(play.Until(() => play.host.State == "in play"));
 			play.Run("click PauseBtn", "frames 30");
 			Assert.Equal(0f, Time.timeScale);
 			Assert.Contains("PausedTitle: PAUSED", play.Run("show"));
@@ -60,6 +61,7 @@ public class ScreenTests {
 			Assert.Equal("paused", play.host.State);
 			play.Run("click RestartBtn", "frames 2");
 			Assert.Equal("intro", play.host.State);
+			Assert.Equal(GameManager.PowerupTypes.none, GameManager.CurrentPowerup);
 			Assert.Equal(1f, Time.timeScale);
 			Assert.True(play.Until(() => play.host.State == "in play"));
 			play.Run("click PauseBtn", "click QuitToMenuBtn", "frames 2");
