@@ -38,13 +38,12 @@ public class ShopItems : MonoBehaviour
         if (screen != currentScreen) 
 		{
 			
-			ShopItems _animControl = this.GetComponent<ShopItems>();
-			_animControl.suitBtn.spriteName = (screen == 1) ? "button_gold" : "button_red";
-            _animControl.powerupBtn.spriteName = (screen == 2) ? "button_gold" : "button_red";
+			suitBtn.spriteName = (screen == 1) ? "button_gold" : "button_red";
+            powerupBtn.spriteName = (screen == 2) ? "button_gold" : "button_red";
 			
 	        // setup the tweeners with global variables.
-	        TweenPosition snap1 = suitContainer.GetComponent<TweenPosition>() as TweenPosition;
-	        TweenPosition snap2 = powerupContainer.GetComponent<TweenPosition>() as TweenPosition;
+	        TweenPosition snap1 = suitContainer.GetComponent<TweenPosition>();
+	        TweenPosition snap2 = powerupContainer.GetComponent<TweenPosition>();
 			
 	        // Any value other than 1 shows the power-ups.
 	        if(screen == 1)
