@@ -719,7 +719,7 @@ public class GameManager : MonoBehaviour, OnStateLoadedListener {
 					if (CurrentPowerup == PowerupTypes.headStart) {
 						if (runner.distanceTraveled < headStartTarget) {
 							// normalize the current time between 0 and 1 (it's a bell curve)
-							float time = 1 - Mathf.Abs((((float)runner.distanceTraveled / (float)headStartTarget) - 0.5f) * 2);
+							float time = 1 - Mathf.Abs((((float)runner.distanceTraveled / headStartTarget) - 0.5f) * 2);
 
 							// Speed peaks at 45% of the target at the midpoint. For target 1000
 							// that is 450 at the peak. Pitch peaks at 5, which is the cap in
@@ -922,7 +922,7 @@ public class GameManager : MonoBehaviour, OnStateLoadedListener {
 		
 		// The height covers every item row plus one promo row, plus a 24 pixel margin. Example: 5
 		// suits + 1 promo at a cell height of 100 gives 24 + 600 = 624.
-		int height = 24 + ((int)index * (int)popup.suitGrid.cellHeight);
+		int height = 24 + (index * (int)popup.suitGrid.cellHeight);
 		popup.suitBackgroundSprite.height = height;
 		popup.suitScrollView.ResetPosition();
 		popup.suitScrollView.ResetPosition();
@@ -945,7 +945,7 @@ public class GameManager : MonoBehaviour, OnStateLoadedListener {
 		
 		popup.powerupGrid.Reposition();
 
-		height = 24 + ((int)index * (int)popup.powerupGrid.cellHeight);
+		height = 24 + (index * (int)popup.powerupGrid.cellHeight);
 		popup.powerupBackgroundSprite.height = height;
 		popup.powerupScrollView.ResetPosition();
 	}
@@ -1542,11 +1542,11 @@ public class GameManager : MonoBehaviour, OnStateLoadedListener {
 		UISprite Alert = AlertInstance.GetComponent<UISprite>();
 		
 		Vector3 worldRight = UICamera.currentCamera.ViewportToWorldPoint(new Vector3(1, 0, 0));
-		Vector2 mOutputPos = (Vector2)Camera.main.WorldToScreenPoint(new Vector3(obstaclePosition.x, obstaclePosition.y, obstaclePosition.z));
+		Vector2 outputPos = (Vector2)Camera.main.WorldToScreenPoint(obstaclePosition);
 		// The obstacle's world position is turned into screen space with the game camera, then
 		// into the UI camera's world space, so the alert lines up at the obstacle's height on the
 		// right edge.
-		float yValue = UICamera.currentCamera.ScreenToWorldPoint(mOutputPos).y;
+		float yValue = UICamera.currentCamera.ScreenToWorldPoint(outputPos).y;
 		
 		Alert.transform.position = new Vector3(worldRight.x, yValue, 0.0f);
 		TweenAlpha tweenAlpha = TweenAlpha.Begin(AlertInstance, 0.1f, 0f);
