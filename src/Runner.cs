@@ -630,12 +630,12 @@ public class Runner : MonoBehaviour
     /// Sets up this runner to take over after a revive. It drops in at height 11 and falls straight
     /// down until it touches the ground.
     /// </summary>
-    public void reinit(GameManager newGameMananger, MainCamera newMainCamera, Vector3 newPosition, float newInitialPositionX, float newWalkSpeed, float newWalkAccelaration,
+    public void reinit(GameManager newGameManager, MainCamera newMainCamera, Vector3 newPosition, float newInitialPositionX, float newWalkSpeed, float newWalkAccelaration,
                         Transform newSpine1_loResSpine1, GameObject newBlobShadow, Vector3 newBlobShadowOrigin,
                         AudioClip[] newLeftFootInvincibleSounds, AudioClip[] newRightFootInvincibleSounds,
                         AudioClip[] newNegativeResultSounds) {
 
-        gameManager     = newGameMananger;
+        gameManager     = newGameManager;
 
         mainCamera      = newMainCamera;
         mainCamera.target = this.transform;
@@ -768,7 +768,7 @@ public class Runner : MonoBehaviour
                 ObstacleScript obstacleScript = hitGameObject.GetComponent<ObstacleScript>();
                 // A moving obstacle that caused the death has its layer and its first child on
                 // layer 9 moved to layer 0.
-                if (obstacleScript != null && hitGameObject.GetComponent<ObstacleScript>().moving) {
+                if (obstacleScript != null && obstacleScript.moving) {
                     
                     hitGameObject.layer = 0;
                     Transform[] children = hitGameObject.GetComponentsInChildren<Transform>();
@@ -810,7 +810,6 @@ public class Runner : MonoBehaviour
             Rigidbody[] RBs = gameObject.GetComponentsInChildren<Rigidbody>();
 
             foreach (Rigidbody rb in RBs) {
-                GameObject ragdollBone = rb.gameObject;
                 Vector3 fixedUpdatePosition = rb.GetComponent<RunnerCollider>().lastPosition;
                 // Each bone also gets the distance it moved since its last recorded position.
                 // Every Rigidbody here needs a RunnerCollider.
