@@ -433,8 +433,8 @@ public class ObstacleManager : MonoBehaviour {
 							break;
 							case 5:
 								// 9 / Count is integer division before the ceiling. For example, 4
-								// floors gives 2, and 10 floors gives 0. Line 442 then raises any
-								// result below 2 to 2.
+								// floors gives 2, and 10 floors gives 0. The line after the switch
+								// raises any result below 2 to 2.
 								levelElement.poolTotal = Mathf.CeilToInt(9 / levelElements.Count);
 								break;
 							case 4:
@@ -508,7 +508,7 @@ public class ObstacleManager : MonoBehaviour {
 				// while the next is placed ahead.
 				for(int i = numAlreadyLoaded; i < 2; i++){
 					GameObject instance = getNewInstanceForPool(skyLayer.loadedResourceObject, true, false);
-					instance.transform.position = new Vector3(nextSkyPosition.x, nextSkyPosition.y, nextSkyPosition.z);
+					instance.transform.position = nextSkyPosition;
 				}
 				skyLayer.pooled = true;
 			}
@@ -566,18 +566,18 @@ public class ObstacleManager : MonoBehaviour {
 		float resetPointCheck = resetPoint;
 
 		int thisLevelNum;
-		bool CG;
+		bool levelChanged;
 
 		// obstacles
 		thisLevelNum = lastLevelNum;
-		CG = false;
+		levelChanged = false;
 		if(!OBSTACLES_OFF){
 			while (nextObstaclePosition.x < resetPoint) {
 				// Once this layer reaches the transition piece it switches to the new level. It
 				// jumps past the transition's end so nothing is placed on top of the transition
 				// element.
 				if (nextObstaclePosition.x >= nextTransitionStartPosition) {
-					CG = true;
+					levelChanged = true;
 					thisLevelNum = currentLevelNum;
 					if (nextObstaclePosition.x < nextTransitionEndPosition) {
 						nextObstaclePosition.x = nextTransitionEndPosition;
@@ -591,7 +591,7 @@ public class ObstacleManager : MonoBehaviour {
 					// never ends. Before the change it skips to the transition end. After the
 					// change it skips to resetPoint, and placement resumes on the next frame's
 					// reset point.
-					if (thisLevelNum == lastLevelNum && !CG) {
+					if (thisLevelNum == lastLevelNum && !levelChanged) {
 						nextObstaclePosition.x = nextTransitionEndPosition;
 					}
 					else {
@@ -606,10 +606,10 @@ public class ObstacleManager : MonoBehaviour {
 
 		// props
 		thisLevelNum = lastLevelNum;
-		CG = false;
+		levelChanged = false;
 		while (nextPropPosition.x < resetPoint) {
 			if (nextPropPosition.x >= nextTransitionStartPosition) {
-				CG = true;
+				levelChanged = true;
 				thisLevelNum = currentLevelNum;
 				if (nextPropPosition.x < nextTransitionEndPosition) {
 					nextPropPosition.x = nextTransitionEndPosition;
@@ -619,7 +619,7 @@ public class ObstacleManager : MonoBehaviour {
 				nextPropPosition = PickAndSpawnObstacle(levelArray[thisLevelNum].props, nextPropPosition, false, false, false);
 			}
 			else {
-				if (thisLevelNum == lastLevelNum && !CG) {
+				if (thisLevelNum == lastLevelNum && !levelChanged) {
 					nextPropPosition.x = nextTransitionEndPosition;
 				}
 				else {
@@ -633,10 +633,10 @@ public class ObstacleManager : MonoBehaviour {
 
 		// foregrounds
 		thisLevelNum = lastLevelNum;
-		CG = false;
+		levelChanged = false;
 		while (nextForegroundPosition.x < resetPoint) {
 			if (nextForegroundPosition.x >= nextTransitionStartPosition) {
-				CG = true;
+				levelChanged = true;
 				thisLevelNum = currentLevelNum;
 				if (nextForegroundPosition.x < nextTransitionEndPosition) {
 					nextForegroundPosition.x = nextTransitionEndPosition;
@@ -646,7 +646,7 @@ public class ObstacleManager : MonoBehaviour {
 				nextForegroundPosition = PickAndSpawnObstacle(levelArray[thisLevelNum].foregrounds, nextForegroundPosition, false, false, false);
 			}
 			else {
-				if (thisLevelNum == lastLevelNum && !CG) {
+				if (thisLevelNum == lastLevelNum && !levelChanged) {
 					nextForegroundPosition.x = nextTransitionEndPosition;
 				}
 				else {
@@ -661,13 +661,13 @@ public class ObstacleManager : MonoBehaviour {
 
 		// backgrounds
 		thisLevelNum = lastLevelNum;
-		CG = false;
+		levelChanged = false;
 		// Backgrounds run to resetPointCheck, the furthest point any obstacle, prop or foreground
 		// reached, not just to resetPoint. That is why this loop must come after those three: the
 		// backgrounds and their floors then always extend under everything already placed.
 		while (nextBackgroundPosition.x < resetPointCheck) {
 			if (nextBackgroundPosition.x >= nextTransitionStartPosition) {
-				CG = true;
+				levelChanged = true;
 				thisLevelNum = currentLevelNum;
 			}
 			if (levelArray[thisLevelNum].hasBackgrounds) {
@@ -678,7 +678,7 @@ public class ObstacleManager : MonoBehaviour {
 				}
 			}
 			else {
-				if (thisLevelNum == lastLevelNum && !CG) {
+				if (thisLevelNum == lastLevelNum && !levelChanged) {
 					continue;
 				}
 				else {
@@ -862,7 +862,7 @@ public class ObstacleManager : MonoBehaviour {
 		LevelElement levelElementToSpawn = null;
 		List<LevelElement> sortedArray = pickArray;
 		if (useFrequency) {
-			float levelTotalObstacleFrequency = pickArray.Sum(e => e.frequency);
+			float totalFrequency = pickArray.Sum(e => e.frequency);
 			// This sorts the level's own list in place, because sortedArray is the same list as
 			// pickArray. The order of level.obstacles changes for every caller, including the
 			// fixed indices used by SpawnTutorialChallenge on level 0.
@@ -870,7 +870,7 @@ public class ObstacleManager : MonoBehaviour {
 			// Weighted pick. randPick falls within 0..total and elements fill that range in order
 			// of their frequency. For example, with 0.65 and 0.25 summing to 0.9, a roll of 0.7
 			// passes 0.65 and lands on the second element.
-			float randPick = levelTotalObstacleFrequency * UnityEngine.Random.value;
+			float randPick = totalFrequency * UnityEngine.Random.value;
 			float minFreqCount = 0;
 			foreach (LevelElement loopLevelElement in sortedArray) {
 				minFreqCount += loopLevelElement.frequency;
@@ -932,7 +932,6 @@ public class ObstacleManager : MonoBehaviour {
 
 	GameObject getInstanceFromPool(LevelElement levelElement, bool usePool, bool isSky) {
 		if (usePool) {
-			int i = 0;
 			foreach (GameObject gameObject in GameObjectPool) {
 				// Reuses the first inactive instance with the same name. Only when none is free is
 				// a new one created and added to the pool.
@@ -940,7 +939,6 @@ public class ObstacleManager : MonoBehaviour {
 					gameObject.SetActive(true);
 					return gameObject;
 				}
-				i++;
 			}
 		}
 		if(levelElement.loadedResourceObject == null){
@@ -1032,7 +1030,7 @@ public class ObstacleManager : MonoBehaviour {
 				Transform[] childTransforms = instance.GetComponentsInChildren<Transform>();
 				foreach (Transform childTransform in childTransforms) {
 					if (childTransform.tag == "Bounds" || childTransform.tag == "Ground") {
-						collider = childTransform.gameObject.transform;
+						collider = childTransform;
 						break;
 					}
 				}
